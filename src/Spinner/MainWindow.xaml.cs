@@ -1,0 +1,31 @@
+using System.ComponentModel;
+using System.IO;
+using System.Net.Http;
+using System.Windows;
+using System.Windows.Automation;
+using System.Windows.Interop;
+using System.Windows.Threading;
+using Microsoft.Web.WebView2.Core;
+using Microsoft.Win32;
+
+namespace Spinner
+{
+    using System.ComponentModel;
+    using System.IO;
+    using System.Windows;
+    using Path = System.IO.Path;
+
+    public sealed partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            // The window is its own DataContext, so XAML bindings resolve against its members.
+            this.DataContext = this;
+            InitializeComponent();
+            this.SizeChanged += MainWindow_SizeChanged;
+            this.Loaded += window_loaded;
+            // Closing clears browser cookies, so each run starts with no stored cookies.
+            Closing += new CancelEventHandler(MainWindow_Closing);
+        }
+    }
+}
