@@ -257,6 +257,21 @@ public sealed class ContentUpdater
     }
 
     /// <summary>
+    /// Tells the user that the content is already up to date.
+    /// </summary>
+    private void UpdateForm() => MessageBox.Show("SELSALIO Easy Guide is already up to date.");
+
+    /// <summary>
+    /// Tells the user that nothing was updated, since there is no connection.
+    /// </summary>
+    private void OfflineForm() => MessageBox.Show("No Internet connection was found, so SELSALIO Easy Guide was not updated.");
+
+    /// <summary>
+    /// Tells the user that new content was downloaded and is being put in place.
+    /// </summary>
+    private void AcquireForm() => MessageBox.Show("New content for SELSALIO Easy Guide was downloaded and is being installed.");
+
+    /// <summary>
     /// Downloads the file.
     /// </summary>
     /// <param name="message">The message.</param>

@@ -81,8 +81,7 @@ namespace Spinner
             Logos[49] = new BitmapImage(new Uri("pack://application:,,,/SELSALIO Easy Guide2;component/Resources/LGLogo/LG2_068.png"));
             Logos[50] = new BitmapImage(new Uri("pack://application:,,,/SELSALIO Easy Guide2;component/Resources/LGLogo/LG2_069.png"));
 
-            // The interval is read only here. Calling SetInterval later does not change the timer
-            // that is already running.
+            // SetInterval later changes the interval of the running timer as well.
             FrameUpdateTimer.Interval = new TimeSpan(0, 0, 0, 0, GetInterval());
             // Setting IsEnabled starts the timer at once, so frames advance even before Start
             // makes the image visible.
@@ -99,9 +98,8 @@ namespace Spinner
 
         public void SetInterval(int interval)
         {
-            // Takes effect only for a timer interval set after this call. The constructor has
-            // already used the old value.
             frameInterval = interval;
+            FrameUpdateTimer.Interval = new TimeSpan(0, 0, 0, 0, GetInterval());
         }
 
         public void Start()

@@ -44,11 +44,11 @@ namespace Spinner
 	    static extern int GetGeoInfo(int GeoId, int GeoType, StringBuilder lpGeoData, int cchData, int LangId);
 
 	    /// <summary>
-	    /// Runs on close; assumes CoreWebView2 has been created, since it is read without a null
-	    /// check.
+	    /// Runs on close; clears the cookies when the browser has been created, and otherwise just
+	    /// closes.
 	    /// </summary>
 	    private void MainWindow_Closing(object sender, CancelEventArgs e) {
-		    webView.CoreWebView2.CookieManager.DeleteAllCookies();
+		    webView.CoreWebView2?.CookieManager.DeleteAllCookies();
 	    }
 
 	    private void window_loaded(object sender, RoutedEventArgs e)
@@ -173,10 +173,10 @@ namespace Spinner
         {
 	        try
 	        {
-		        if (File.Exists(Path.Combine(GetDataPath(), DataXmlURLLocatier.ConfigSubPath)) ||
-		            File.Exists(Path.Combine(GetDataPath(), DataXmlURLLocatier2.ConfigSubPath)) ||
-		            File.Exists(Path.Combine(GetDataPath(), DataXmlURLLocatier3.ConfigSubPath)) ||
-		            File.Exists(Path.Combine(GetDataPath(), DataXmlURLLocatier4.ConfigSubPath)))
+		        if (File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual1SubPath())) ||
+		            File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual2SubPath())) ||
+		            File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual3SubPath())) ||
+		            File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual4SubPath())))
 		        {
 			        CopyWaitWindow();
 		        }
@@ -291,9 +291,7 @@ namespace Spinner
 
         private string GetDataPathFromConfig()
         {
-            // Concatenated without Path.Combine, so the setup folder path must already end with a
-            // separator.
-            return ReadConfigValue(GetMonitorSetupFolder() + GetStorageXmlSubPath());
+            return ReadConfigValue(Path.Combine(GetMonitorSetupFolder(), GetStorageXmlSubPath()));
         }
 
         private string GetResourcesFolder()
