@@ -15,7 +15,7 @@ namespace FC_Easy.Common
         /// <summary>
         /// Gets the log file path.
         /// </summary>
-        public static string GetLogFile() => Path.Combine(Path.GetTempPath(), "SELSALIO Easy Guide2.log");
+        private static string GetLogFile() => Path.Combine(Path.GetTempPath(), "SELSALIO Easy Guide2.log");
 
         /// <summary>
         /// Writes a message to the log.
