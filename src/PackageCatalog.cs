@@ -70,7 +70,11 @@ public sealed class PackageCatalog
     /// patches apply on top of the local content.
     /// </summary>
     /// <param name="local">The local catalog.</param>
-    public bool HasApplicableUpdate(PackageCatalog local) => Entries.Any(entry => entry.Key == local.GetLatestVersion());
+    public bool HasApplicableUpdate(PackageCatalog local)
+    {
+        Version latest = local.GetLatestVersion();
+        return Entries.Any(entry => entry.Key == latest);
+    }
 
     #endregion
 }
