@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using static FC_Easy.Common.Log;
@@ -161,13 +162,14 @@ public sealed class ContentUpdater
                 {
                     if (IsNetworkAvailable())
                     {
-                        DownloadFile(getFile);
+                        await DownloadFile(getFile);
                         continue;
                     }
 
                     await _CurrentDispatcher.BeginInvoke(new Action(() => MessageBox
                     .Show("Unable to update to latest version! Your Internet connection appears offline")));
                     Directory.Delete(Path.Combine(this.GetAppDataFolder(), GetUpdateFolderName()), true);
+                    return;
                 }
 
                 // A negative CompareTo means the local catalog is older than the remote one, so
@@ -275,7 +277,7 @@ public sealed class ContentUpdater
     /// Downloads the file.
     /// </summary>
     /// <param name="message">The message.</param>
-    private async void DownloadFile(string message)
+    private async Task DownloadFile(string message)
     {
         try
         {
@@ -315,6 +317,7 @@ public sealed class ContentUpdater
         catch (Exception exception)
         {
             await _CurrentDispatcher.BeginInvoke(new Action(() => Console.WriteLine(exception.Message + " " + SetupRepositoryURL().Replace("versions.cfg", string.Empty) + message)));
+            throw;
         }
     }
 

@@ -54,7 +54,7 @@ public sealed class HttpClientExtensionsTests
     }
 
     [Fact]
-    public async Task DownloadFromAPortWhereNothingListensThrowsNothing()
+    public async Task DownloadFromAPortWhereNothingListensThrows()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -64,7 +64,7 @@ public sealed class HttpClientExtensionsTests
 
         using (var client = new HttpClient())
         {
-            await client.DownloadToFileAsync(new Uri("http://127.0.0.1:" + port + "/versions.cfg"), file);
+            await Assert.ThrowsAsync<HttpRequestException>(() => client.DownloadToFileAsync(new Uri("http://127.0.0.1:" + port + "/versions.cfg"), file));
         }
 
         Assert.False(File.Exists(file));

@@ -367,7 +367,11 @@ namespace Spinner
         private static bool UseLightMode()
         {
 	        // A missing key or value falls through to false, which means dark mode.
-	        object value = Registry.CurrentUser.OpenSubKey(GetRegistry1Path())?.GetValue(GetAppThemeSettingKey());
+	        object value;
+	        using (RegistryKey themeKey = Registry.CurrentUser.OpenSubKey(GetRegistry1Path()))
+	        {
+		        value = themeKey?.GetValue(GetAppThemeSettingKey());
+	        }
 
 	        if (value is int themeMode)
 	        {
