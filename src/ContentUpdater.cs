@@ -30,9 +30,9 @@ public sealed class ContentUpdater
     private readonly HttpClient HttpClient = new HttpClient();
 
     /// <summary>
-    /// The Bootloader
+    /// The folder name under the app data folder
     /// </summary>
-    private readonly string Bootloader = null;
+    private readonly string FolderName = null;
 
     #endregion
     #region Constructors
@@ -40,8 +40,8 @@ public sealed class ContentUpdater
     /// <summary>
     /// Initializes a new instance of the <see cref="ContentUpdater"/> class.
     /// </summary>
-    /// <param name="value">The boot loader.</param>
-    public ContentUpdater(string value) => Bootloader = value;
+    /// <param name="folderName">The folder name under the app data folder.</param>
+    public ContentUpdater(string folderName) => FolderName = folderName;
 
     #endregion
     #region Delegates
@@ -50,8 +50,8 @@ public sealed class ContentUpdater
     /// Handler for the file list.
     /// </summary>
     /// <param name="enumerator">The enumerator.</param>
-    /// <param name="value">The value.</param>
-    private delegate void CopyFilesHandler(IEnumerator enumerator, string value);
+    /// <param name="sourceDirectory">The source directory.</param>
+    private delegate void CopyFilesHandler(IEnumerator enumerator, string sourceDirectory);
 
     #endregion
     #region Methods
@@ -63,9 +63,9 @@ public sealed class ContentUpdater
     public static bool IsNetworkAvailable() => NetworkInterface.GetIsNetworkAvailable();
 
     /// <summary>
-    /// Gets the bootloader.
+    /// Gets the folder name under the app data folder.
     /// </summary>
-    public string GetFolderName() => Bootloader;
+    public string GetFolderName() => FolderName;
 
     /// <summary>
     /// Gets the temporary folder name.
@@ -96,9 +96,9 @@ public sealed class ContentUpdater
     /// <summary>
     /// Starts the update.
     /// </summary>
-    /// <param name="value">The source directory.</param>
+    /// <param name="sourceDirectory">The source directory.</param>
     /// <param name="dispatcher">The current dispatcher.</param>
-    public async void StartUpdate(string value, Dispatcher dispatcher)
+    public async void StartUpdate(string sourceDirectory, Dispatcher dispatcher)
     {
         try
         {
@@ -117,8 +117,8 @@ public sealed class ContentUpdater
                 // The local catalog is read from the app data root. The freshly downloaded remote
                 // catalog goes into the staging folder so it does not overwrite the local one
                 // before comparison.
-                var bootloader = new PackageCatalog(Path.Combine(this.GetAppDataFolder(), "versions.cfg"));
-                var stringBuilder = new System.Text.StringBuilder();
+                var localCatalog = new PackageCatalog(Path.Combine(this.GetAppDataFolder(), "versions.cfg"));
+                var stringBuilder = new StringBuilder();
                 stringBuilder.Append(GetBaseUrl());
                 stringBuilder.Append(PackageCatalog.GetDisplayName());
                 stringBuilder.Append('/');
@@ -128,13 +128,13 @@ public sealed class ContentUpdater
                 string remoteFile = stringBuilder.ToString();
                 stringBuilder.Clear();
 
-                string temporaryFile = Path.Combine(this.GetAppDataFolder(), GetUpdateFolderName());
-                string localFile = Path.Combine(temporaryFile, "versions.cfg");
+                string updateFolder = Path.Combine(this.GetAppDataFolder(), GetUpdateFolderName());
+                string localFile = Path.Combine(updateFolder, "versions.cfg");
                 await _CurrentDispatcher.BeginInvoke(new Action(() => ToLog(localFile)));
 
-                if (!Directory.Exists(temporaryFile))
+                if (!Directory.Exists(updateFolder))
                 {
-                    Directory.CreateDirectory(temporaryFile);
+                    Directory.CreateDirectory(updateFolder);
                 }
 
                 try
@@ -155,14 +155,14 @@ public sealed class ContentUpdater
                     return;
                 }
 
-                var remoteBootloader = new PackageCatalog(localFile);
+                var remoteCatalog = new PackageCatalog(localFile);
                 // Only patches listed after the local latest version are downloaded.
-                var listOfRemoteFiles = remoteBootloader.CollectPatchesAfter(bootloader.GetLatestVersion());
-                foreach (string getFile in listOfRemoteFiles)
+                var listOfRemoteFiles = remoteCatalog.CollectPatchesAfter(localCatalog.GetLatestVersion());
+                foreach (string patchFile in listOfRemoteFiles)
                 {
                     if (IsNetworkAvailable())
                     {
-                        await DownloadFile(getFile);
+                        await DownloadFile(patchFile);
                         continue;
                     }
 
@@ -174,22 +174,22 @@ public sealed class ContentUpdater
 
                 // A negative CompareTo means the local catalog is older than the remote one, so
                 // content must be fetched.
-                if (bootloader.GetLatestVersion().CompareTo(remoteBootloader.GetLatestVersion()) < 0)
+                if (localCatalog.GetLatestVersion().CompareTo(remoteCatalog.GetLatestVersion()) < 0)
                 {
                     // When the remote catalog holds an applicable update for the local one, only
                     // .cfg files are fetched. Otherwise every file under the source directory is
                     // fetched.
-                    string directoryLocation = remoteBootloader.HasApplicableUpdate(bootloader)
+                    string searchPattern = remoteCatalog.HasApplicableUpdate(localCatalog)
                     ? "*.cfg" : "*.*";
 
-                    IEnumerator directoryLister = Directory
-                    .GetFiles(value, directoryLocation, SearchOption.AllDirectories).GetEnumerator();
+                    IEnumerator fileEnumerator = Directory
+                    .GetFiles(sourceDirectory, searchPattern, SearchOption.AllDirectories).GetEnumerator();
 
                     // Files are handled one per dispatcher call at ApplicationIdle priority.
                     // HandlerForList queues itself again with the same enumerator, so downloads
                     // run one after another without blocking input.
                     await _CurrentDispatcher.BeginInvoke(new CopyFilesHandler(HandlerForList),
-                    DispatcherPriority.ApplicationIdle, new object[] { directoryLister, value });
+                    DispatcherPriority.ApplicationIdle, new object[] { fileEnumerator, sourceDirectory });
                 }
                 else
                 {
@@ -209,8 +209,7 @@ public sealed class ContentUpdater
         {
             // Any failure in the update is only logged on the UI thread; the caller gets no
             // result, since the method is async void.
-            var exceptionMessage = exception;
-            _ = dispatcher.BeginInvoke(new Action(() => ToLog(exceptionMessage)));
+            _ = dispatcher.BeginInvoke(new Action(() => ToLog(exception)));
         }
     }
 
@@ -228,15 +227,15 @@ public sealed class ContentUpdater
             // "data\a.cfg", which is copied to AppData\X\data\a.cfg.
             string path = file.Replace(GetUpdateFolderName(), string.Empty).Replace(GetAppDataFolder(), string.Empty).Trim('\\');
 
-            string getDestinationDirectory = Path.Combine(GetAppDataFolder(), path);
+            string destinationFile = Path.Combine(GetAppDataFolder(), path);
 
-            if (!Directory.Exists(Path.GetDirectoryName(getDestinationDirectory)))
+            if (!Directory.Exists(Path.GetDirectoryName(destinationFile)))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(getDestinationDirectory));
+                Directory.CreateDirectory(Path.GetDirectoryName(destinationFile));
             }
 
             // Existing files are overwritten, so staged content always replaces the local copy.
-            File.Copy(file, getDestinationDirectory, true);
+            File.Copy(file, destinationFile, true);
         }
 
         // The staging folder is removed only after every .cfg file has been copied.
@@ -244,9 +243,9 @@ public sealed class ContentUpdater
     }
 
     /// <summary>
-    /// Setups the repository URL.
+    /// Gets the URL of the remote catalog.
     /// </summary>
-    private string SetupRepositoryURL()
+    private string GetCatalogUrl()
     {
         var stringBuilder = new StringBuilder();
         stringBuilder.Append(GetBaseUrl());
@@ -276,47 +275,47 @@ public sealed class ContentUpdater
     /// <summary>
     /// Downloads the file.
     /// </summary>
-    /// <param name="message">The message.</param>
-    private async Task DownloadFile(string message)
+    /// <param name="fileName">The file name from the catalog.</param>
+    private async Task DownloadFile(string fileName)
     {
         try
         {
-            await _CurrentDispatcher.BeginInvoke(new Action(() => Console.WriteLine("Downloading: " + message)));
+            await _CurrentDispatcher.BeginInvoke(new Action(() => Console.WriteLine("Downloading: " + fileName)));
 
             // Removing the catalog file name leaves the versioned folder URL that patch paths are
             // appended to.
-            string repositoryURL = SetupRepositoryURL().Replace("versions.cfg", string.Empty);
+            string repositoryURL = GetCatalogUrl().Replace("versions.cfg", string.Empty);
 
             // Leading and trailing slashes, backslashes and dots are trimmed so the catalog entry
             // becomes a relative path. For example, "/data/a.cfg" becomes "data/a.cfg".
-            string setupTargetFile = message.Trim('\\', '/', '.');
+            string relativePath = fileName.Trim('\\', '/', '.');
 
             string updateFolder = Path.GetFullPath(Path.Combine(GetAppDataFolder(), GetUpdateFolderName()));
 
             // GetFullPath resolves any ".." segments before the prefix check, so a catalog entry
             // cannot step out of the staging folder unnoticed.
-            string convertToTarget = Path.GetFullPath(Path.Combine(updateFolder, setupTargetFile));
+            string targetFile = Path.GetFullPath(Path.Combine(updateFolder, relativePath));
 
             // The separator is appended before the prefix test so that a sibling folder whose name
             // merely starts with the staging folder name is rejected. The test ignores case,
             // matching Windows paths.
-            if (!convertToTarget.StartsWith(updateFolder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+            if (!targetFile.StartsWith(updateFolder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
-                throw new InvalidDataException("File name points outside the update folder: " + message);
+                throw new InvalidDataException("File name points outside the update folder: " + fileName);
             }
 
-            if (!Directory.Exists(Path.GetDirectoryName(convertToTarget)))
+            if (!Directory.Exists(Path.GetDirectoryName(targetFile)))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(convertToTarget));
+                Directory.CreateDirectory(Path.GetDirectoryName(targetFile));
             }
 
             // The target directory was created just above, so the download writes into an existing
             // folder.
-            await HttpClientExtensions.DownloadToFileAsync(HttpClient, new Uri(repositoryURL + setupTargetFile), convertToTarget);
+            await HttpClientExtensions.DownloadToFileAsync(HttpClient, new Uri(repositoryURL + relativePath), targetFile);
         }
         catch (Exception exception)
         {
-            await _CurrentDispatcher.BeginInvoke(new Action(() => Console.WriteLine(exception.Message + " " + SetupRepositoryURL().Replace("versions.cfg", string.Empty) + message)));
+            await _CurrentDispatcher.BeginInvoke(new Action(() => Console.WriteLine(exception.Message + " " + GetCatalogUrl().Replace("versions.cfg", string.Empty) + fileName)));
             throw;
         }
     }
@@ -325,8 +324,8 @@ public sealed class ContentUpdater
     /// Handlers for file list.
     /// </summary>
     /// <param name="enumerator">The enumerator.</param>
-    /// <param name="value">The value.</param>
-    private async void HandlerForList(IEnumerator enumerator, string value)
+    /// <param name="sourceDirectory">The source directory.</param>
+    private async void HandlerForList(IEnumerator enumerator, string sourceDirectory)
     {
         try
         {
@@ -335,29 +334,29 @@ public sealed class ContentUpdater
             // offline.
             if (enumerator.MoveNext())
             {
-                string getFile = enumerator.Current as string;
+                string sourceFile = enumerator.Current as string;
 
                 // The source path is mapped to a download URL by swapping the source-directory
                 // prefix for base URL/display name/version and turning backslashes into slashes.
-                // For example, value + "\data\a.cfg" becomes base + name + "/" + version +
+                // For example, sourceDirectory + "\data\a.cfg" becomes base + name + "/" + version +
                 // "/data/a.cfg".
-                string getDestination = getFile.Replace(value, Path.Combine(GetBaseUrl(), PackageCatalog.GetDisplayName(), PackageCatalog.GetVersion())).Replace('\\', '/');
+                string sourceUrl = sourceFile.Replace(sourceDirectory, Path.Combine(GetBaseUrl(), PackageCatalog.GetDisplayName(), PackageCatalog.GetVersion())).Replace('\\', '/');
 
                 // This relative path mirrors the source tree inside the staging folder.
-                string setDestination = getFile.Replace(value, string.Empty).Trim('\\');
+                string relativePath = sourceFile.Replace(sourceDirectory, string.Empty).Trim('\\');
 
-                string setDestinationDirectory = Path.Combine(this.GetAppDataFolder(), GetUpdateFolderName(), setDestination);
+                string destinationFile = Path.Combine(this.GetAppDataFolder(), GetUpdateFolderName(), relativePath);
 
-                if (!Directory.Exists(Path.GetDirectoryName(setDestinationDirectory)))
+                if (!Directory.Exists(Path.GetDirectoryName(destinationFile)))
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(setDestinationDirectory));
+                    Directory.CreateDirectory(Path.GetDirectoryName(destinationFile));
                 }
 
                 try
                 {
-                    await _CurrentDispatcher.BeginInvoke(new Action(() => ToLog(getDestination)));
-                    await HttpClientExtensions.DownloadToFileAsync(HttpClient, new Uri(getDestination), setDestinationDirectory);
-                    await _CurrentDispatcher.BeginInvoke(new CopyFilesHandler(HandlerForList), DispatcherPriority.ApplicationIdle, new object[] { enumerator, value });
+                    await _CurrentDispatcher.BeginInvoke(new Action(() => ToLog(sourceUrl)));
+                    await HttpClientExtensions.DownloadToFileAsync(HttpClient, new Uri(sourceUrl), destinationFile);
+                    await _CurrentDispatcher.BeginInvoke(new CopyFilesHandler(HandlerForList), DispatcherPriority.ApplicationIdle, new object[] { enumerator, sourceDirectory });
                 }
                 catch (WebException exception)
                 {
@@ -366,8 +365,8 @@ public sealed class ContentUpdater
                     // MoveUpdateFiles is not reached and the staging folder stays.
                     if (exception.Message.Contains("Packet will exceed"))
                     {
-                        await _CurrentDispatcher.BeginInvoke(new Action(() => ToLog(getDestination)));
-                        await _CurrentDispatcher.BeginInvoke(new CopyFilesHandler(HandlerForList), DispatcherPriority.ApplicationIdle, new object[] { enumerator, value });
+                        await _CurrentDispatcher.BeginInvoke(new Action(() => ToLog(sourceUrl)));
+                        await _CurrentDispatcher.BeginInvoke(new CopyFilesHandler(HandlerForList), DispatcherPriority.ApplicationIdle, new object[] { enumerator, sourceDirectory });
                     }
                     else
                     {
@@ -376,8 +375,7 @@ public sealed class ContentUpdater
                 }
                 catch (Exception exception)
                 {
-                    var exceptionMessage = exception;
-                    await _CurrentDispatcher.BeginInvoke(new Action(() => ToLog(exceptionMessage, getDestination)));
+                    await _CurrentDispatcher.BeginInvoke(new Action(() => ToLog(exception, sourceUrl)));
                 }
             }
             else if (IsNetworkAvailable())
