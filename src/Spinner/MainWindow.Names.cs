@@ -53,12 +53,12 @@ namespace Spinner
             return "index.html";
         }
 
-        private string GetManualCosmeticPath1Folder()
+        private string GetDefaultGuideFolderName()
         {
             return "default";
         }
 
-        private string GetManualCosmeticPath2Folder()
+        private string GetGlobalGuideFolderName()
         {
             return "global";
         }
@@ -94,7 +94,7 @@ namespace Spinner
         /// <summary>
         /// The personalisation key under HKEY_CURRENT_USER.
         /// </summary>
-        private static string GetRegistry1Path()
+        private static string GetPersonalizeRegistryPath()
         {
             return @"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize";
         }

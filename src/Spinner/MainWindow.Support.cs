@@ -35,7 +35,7 @@ namespace Spinner
     {
 	    private const int DwmwaUseImmersiveDarkMode = 20;
 
-	    private ContentUpdater lgMonitorChecker;
+	    private ContentUpdater contentUpdater;
 
 	    [DllImport("dwmapi.dll")]
 	    private static extern int DwmSetWindowAttribute(IntPtr hwnd, int attr, ref int attrValue, int attrSize);
@@ -51,7 +51,7 @@ namespace Spinner
 		    webView.CoreWebView2?.CookieManager.DeleteAllCookies();
 	    }
 
-	    private void window_loaded(object sender, RoutedEventArgs e)
+	    private void MainWindow_Loaded(object sender, RoutedEventArgs e)
 		{
 			// Subscribed before any EnsureCoreWebView2Async call so the settings below apply to
 			// the first initialization.
@@ -59,17 +59,17 @@ namespace Spinner
 
 			// The updater is created here because the culture lookups in the path builders below
 			// read from it.
-			lgMonitorChecker = new ContentUpdater(GetDataPathFromConfig());
+			contentUpdater = new ContentUpdater(GetDataPathFromConfig());
 
 			// Runs last, after the updater exists, since the guide selection calls into it.
 			checkForPremadeConfig();
         }
 
-        private void LoadURL()
+        private void StartContentUpdate()
         {
 	        // Runs on a worker thread; the Dispatcher is passed so the updater can return to the
 	        // UI thread.
-	        lgMonitorChecker.StartUpdate(GetMonitorSetupFolder(), Dispatcher);
+	        contentUpdater.StartUpdate(GetMonitorSetupFolder(), Dispatcher);
         }
 
         private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e) {
@@ -91,7 +91,7 @@ namespace Spinner
         /// async void so it can be started from UI code; exceptions thrown after an await are not
         /// seen by the caller.
         /// </summary>
-        private async void innerWindow_Initialized(string dataPath)
+        private async void ShowGuide(string guidePath)
 		{
 			await EnsureBrowser(webView);
 
@@ -99,7 +99,7 @@ namespace Spinner
 			await webView.CoreWebView2.CallDevToolsProtocolMethodAsync("Network.setCacheDisabled", "{ \"cacheDisabled\": true  }");
 			// Hooked before Navigate so the first completion is never missed.
 			webView.NavigationCompleted += Webview2_NavigationCompleted;
-			webView.CoreWebView2.Navigate(dataPath);
+			webView.CoreWebView2.Navigate(guidePath);
 		}
 
 		void Webview2_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e) {
@@ -107,8 +107,8 @@ namespace Spinner
 			// later navigations.
 			webView.NavigationCompleted -= Webview2_NavigationCompleted;
             // A separate thread keeps the update work off the UI thread.
-            Thread innerWindowThread = new Thread(this.LoadURL);
-            innerWindowThread.Start();
+            Thread updateThread = new Thread(this.StartContentUpdate);
+            updateThread.Start();
         }
 
 		void Webview2_CoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e) {
@@ -173,12 +173,12 @@ namespace Spinner
         {
 	        try
 	        {
-		        if (File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual1SubPath())) ||
-		            File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual2SubPath())) ||
-		            File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual3SubPath())) ||
-		            File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual4SubPath())))
+		        if (File.Exists(Path.Combine(GetDataPath(), GetCultureRegionGuideSubPath())) ||
+		            File.Exists(Path.Combine(GetDataPath(), GetParentCultureRegionGuideSubPath())) ||
+		            File.Exists(Path.Combine(GetDataPath(), GetCultureGuideSubPath())) ||
+		            File.Exists(Path.Combine(GetDataPath(), GetParentCultureGuideSubPath())))
 		        {
-			        CopyWaitWindow();
+			        SelectGuide();
 		        }
 		        else
 		        {
@@ -226,7 +226,7 @@ namespace Spinner
 	        }
 	        else
 	        {
-				CopyWaitWindow();
+				SelectGuide();
 	        }
         }
 
@@ -235,39 +235,39 @@ namespace Spinner
         /// parent culture and region, then plain culture, then parent culture, then the two fixed
         /// folders. The first file that exists wins.
         /// </summary>
-        private void CopyWaitWindow()
+        private void SelectGuide()
         {
-			string sourceFolder = string.Empty;
+			string guideFile = string.Empty;
 			Console.WriteLine(GetDataPath());
-			if (File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual1SubPath())))
+			if (File.Exists(Path.Combine(GetDataPath(), GetCultureRegionGuideSubPath())))
 			{
-				sourceFolder = Path.Combine(GetDataPath(), GetRelaunchManual1SubPath());
+				guideFile = Path.Combine(GetDataPath(), GetCultureRegionGuideSubPath());
 			}
-			else if (File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual2SubPath())))
+			else if (File.Exists(Path.Combine(GetDataPath(), GetParentCultureRegionGuideSubPath())))
 			{
-				sourceFolder = Path.Combine(GetDataPath(), GetRelaunchManual2SubPath());
+				guideFile = Path.Combine(GetDataPath(), GetParentCultureRegionGuideSubPath());
 			}
-			else if (File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual3SubPath())))
+			else if (File.Exists(Path.Combine(GetDataPath(), GetCultureGuideSubPath())))
 			{
-				sourceFolder = Path.Combine(GetDataPath(), GetRelaunchManual3SubPath());
+				guideFile = Path.Combine(GetDataPath(), GetCultureGuideSubPath());
 			}
-			else if (File.Exists(Path.Combine(GetDataPath(), GetRelaunchManual4SubPath())))
+			else if (File.Exists(Path.Combine(GetDataPath(), GetParentCultureGuideSubPath())))
 			{
-				sourceFolder = Path.Combine(GetDataPath(), GetRelaunchManual4SubPath());
+				guideFile = Path.Combine(GetDataPath(), GetParentCultureGuideSubPath());
 			}
-			else if (File.Exists(GetRelaunchManual5Folder()))
+			else if (File.Exists(GetDefaultGuidePath()))
 			{
-				sourceFolder = GetRelaunchManual5Folder();
+				guideFile = GetDefaultGuidePath();
 			}
-			else if (File.Exists(GetRelaunchManual6Folder()))
+			else if (File.Exists(GetGlobalGuidePath()))
 			{
-				sourceFolder = GetRelaunchManual6Folder();
+				guideFile = GetGlobalGuidePath();
 			}
 			else
 			{
 				// If no candidate exists, the message lists the paths that were checked and the
 				// window closes.
-				MessageBox.Show("SELSALIO Easy Guide is unsupported on your monitor. You can still use the SELSALIO Monitor website." + Environment.NewLine + Path.Combine(GetDataPath(), GetRelaunchManual3SubPath()) + Environment.NewLine + Path.Combine(GetDataPath(), GetRelaunchManual4SubPath()) + Environment.NewLine + GetRelaunchManual5Folder() + Environment.NewLine + GetRelaunchManual6Folder(), "SELSALIO Easy Guide Monitor Not Supported");
+				MessageBox.Show("SELSALIO Easy Guide is unsupported on your monitor. You can still use the SELSALIO Monitor website." + Environment.NewLine + Path.Combine(GetDataPath(), GetCultureGuideSubPath()) + Environment.NewLine + Path.Combine(GetDataPath(), GetParentCultureGuideSubPath()) + Environment.NewLine + GetDefaultGuidePath() + Environment.NewLine + GetGlobalGuidePath(), "SELSALIO Easy Guide Monitor Not Supported");
 				this.Close();
 				return;
 			}
@@ -276,7 +276,7 @@ namespace Spinner
 			// asynchronously.
 			loadingGrid.Visibility = Visibility.Collapsed;
 			loadingPanelControl.Stop();
-	        innerWindow_Initialized(sourceFolder);
+	        ShowGuide(guideFile);
         }
         
         private string GetMonitorSetupFolder()
@@ -304,36 +304,36 @@ namespace Spinner
 	        return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
         }
 
-        private string GetRelaunchManual1SubPath()
+        private string GetCultureRegionGuideSubPath()
         {
             // Folder name built from culture name, build flag, region code and manual flag, all
             // joined together.
-            return Path.Combine(GetMonitorSubDirectory(), lgMonitorChecker.GetCultureName() + GetBuild5Flag() + GetRegionCode() + GetManual1Flag(), GetManualConfigFileName());
+            return Path.Combine(GetMonitorSubDirectory(), contentUpdater.GetCultureName() + GetBuild5Flag() + GetRegionCode() + GetManual1Flag(), GetManualConfigFileName());
         }
         
-        private string GetRelaunchManual2SubPath()
+        private string GetParentCultureRegionGuideSubPath()
         {
-            return Path.Combine(GetMonitorSubDirectory(), lgMonitorChecker.GetParentCultureName() + GetManual2Flag() + GetRegionCode(), GetManualConfigFileName());
+            return Path.Combine(GetMonitorSubDirectory(), contentUpdater.GetParentCultureName() + GetManual2Flag() + GetRegionCode(), GetManualConfigFileName());
         }
 
-        private string GetRelaunchManual3SubPath()
+        private string GetCultureGuideSubPath()
         {
-            return Path.Combine(GetMonitorSubDirectory(), lgMonitorChecker.GetCultureName(), GetManualConfigFileName());
+            return Path.Combine(GetMonitorSubDirectory(), contentUpdater.GetCultureName(), GetManualConfigFileName());
         }
 
-        private string GetRelaunchManual4SubPath()
+        private string GetParentCultureGuideSubPath()
         {
-            return Path.Combine(GetMonitorSubDirectory(), lgMonitorChecker.GetParentCultureName(), GetManualConfigFileName());
+            return Path.Combine(GetMonitorSubDirectory(), contentUpdater.GetParentCultureName(), GetManualConfigFileName());
         }
 
-        private string GetRelaunchManual5Folder()
+        private string GetDefaultGuidePath()
         {
-            return Path.Combine(GetDataPath(), GetMonitorSubDirectory(), GetManualCosmeticPath1Folder(), GetManualConfigFileName());
+            return Path.Combine(GetDataPath(), GetMonitorSubDirectory(), GetDefaultGuideFolderName(), GetManualConfigFileName());
         }
         
-        private string GetRelaunchManual6Folder()
+        private string GetGlobalGuidePath()
         {
-	        return Path.Combine(GetDataPath(), GetMonitorSubDirectory(), GetManualCosmeticPath2Folder(), GetManualConfigFileName());
+	        return Path.Combine(GetDataPath(), GetMonitorSubDirectory(), GetGlobalGuideFolderName(), GetManualConfigFileName());
         }
         
         private string GetStorageXmlSubPath()
@@ -368,7 +368,7 @@ namespace Spinner
         {
 	        // A missing key or value falls through to false, which means dark mode.
 	        object value;
-	        using (RegistryKey themeKey = Registry.CurrentUser.OpenSubKey(GetRegistry1Path()))
+	        using (RegistryKey themeKey = Registry.CurrentUser.OpenSubKey(GetPersonalizeRegistryPath()))
 	        {
 		        value = themeKey?.GetValue(GetAppThemeSettingKey());
 	        }

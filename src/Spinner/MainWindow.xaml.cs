@@ -23,7 +23,7 @@ namespace Spinner
             this.DataContext = this;
             InitializeComponent();
             this.SizeChanged += MainWindow_SizeChanged;
-            this.Loaded += window_loaded;
+            this.Loaded += MainWindow_Loaded;
             // Closing clears browser cookies, so each run starts with no stored cookies.
             Closing += new CancelEventHandler(MainWindow_Closing);
         }
