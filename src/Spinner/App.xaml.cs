@@ -1,16 +1,13 @@
-using System.Windows;
-using System.Threading;
-
 namespace Spinner
 {
-    /// <summary>
-    /// App.xaml의 상호 작용 논리
-    /// </summary>
     using System;
     using System.Diagnostics;
     using System.Threading;
     using System.Windows;
 
+    /// <summary>
+    /// App.xaml의 상호 작용 논리
+    /// </summary>
     public sealed partial class ShellApplication : Application
     {
         private Mutex _mutex;

@@ -1,18 +1,3 @@
-using System;
-using System.ComponentModel;
-using System.IO;
-using System.Reflection;
-using System.Runtime.InteropServices;
-using System.Text;
-using System.Threading;
-using System.Windows;
-using System.Windows.Automation;
-using System.Windows.Interop;
-using System.Windows.Threading;
-using System.Xml;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Win32;
-
 namespace Spinner
 {
     using System;
@@ -21,11 +6,13 @@ namespace Spinner
     using System.IO;
     using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Interop;
-    using global::Microsoft.Web.WebView2.Core;
+    using System.Xml;
+    using Microsoft.Web.WebView2.Core;
     using Microsoft.Web.WebView2.Wpf;
     using Microsoft.Win32;
 

@@ -1,13 +1,3 @@
-using System.ComponentModel;
-using System.IO;
-using System.Net.Http;
-using System.Windows;
-using System.Windows.Automation;
-using System.Windows.Interop;
-using System.Windows.Threading;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Win32;
-
 namespace Spinner
 {
     using System.ComponentModel;
